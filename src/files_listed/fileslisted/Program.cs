@@ -23,7 +23,7 @@ namespace fileslisted
         static async Task MainAsync(string[] args)
         {
             bool have_folder = false;
-            string[] allfiles = null;
+            List<string> allfiles = new List<string>();
             string s_to_write = "";
 
             List<string> nene1 = new List<string>();
@@ -61,13 +61,13 @@ namespace fileslisted
             {
                 if (Directory.Exists(folders[i]))
                 {
-                    allfiles = Directory.GetFiles(folders[i], "*", SearchOption.AllDirectories);
+                    allfiles.AddRange(Directory.GetFiles(folders[i], "*", SearchOption.AllDirectories));
                     have_folder = true;
                 }
             }
             if (!have_folder)
             {
-                allfiles = Directory.GetFiles(Directory.GetCurrentDirectory(), "*", SearchOption.AllDirectories);
+                allfiles.AddRange(Directory.GetFiles(Directory.GetCurrentDirectory(), "*", SearchOption.AllDirectories));
             }
 
 
@@ -89,7 +89,7 @@ namespace fileslisted
             if (File.Exists(configfile_s.Trim()))
             {
                 Console.WriteLine("Config file: " + configfile_s.Trim() + ": Ok");
-                for (int i = 0; i < allfiles.Length; i++)
+                for (int i = 0; i < allfiles.Count; i++)
                 {
                     string filename = Path.GetFileName(allfiles[i]);
                     if (!files_not_include_dic.ContainsKey(filename.ToLower().Trim()))
