@@ -26,9 +26,8 @@ namespace fileslisted
             List<string> allfiles = new List<string>();
             string s_to_write = "";
 
-            List<string> nene1 = new List<string>();
-            List<string> nene2 = new List<string>();
-            List<string> nene3 = new List<string>();
+            List<string> files_to_list = new List<string>();
+            List<string> file_lines = new List<string>();
 
             string current_folder = Directory.GetCurrentDirectory();
             Console.WriteLine("Files listed: v1.2");
@@ -94,7 +93,7 @@ namespace fileslisted
                     string filename = Path.GetFileName(allfiles[i]);
                     if (!files_not_include_dic.ContainsKey(filename.ToLower().Trim()))
                     {
-                        nene2.Add(allfiles[i]);
+                        files_to_list.Add(allfiles[i]);
                     }
 
 
@@ -107,29 +106,29 @@ namespace fileslisted
 
 
 
-            for (int i = 0; i < nene2.Count; i++)
+            for (int i = 0; i < files_to_list.Count; i++)
             {
-                if (nene2[i].StartsWith(current_folder))
+                if (files_to_list[i].StartsWith(current_folder))
                 {
-                    string t1 = nene2[i].Remove(0, current_folder.Length);
-                    t1 = t1.Replace("\\", "/");
-                    t1 = "." + t1;
-                    t1 = "tenfile_upload" + (nene3.Count + 1) + " = " + "\"" + t1 + "\"";
-                    nene3.Add(t1);
+                    string file_line = files_to_list[i].Remove(0, current_folder.Length);
+                    file_line = file_line.Replace("\\", "/");
+                    file_line = "." + file_line;
+                    file_line = "tenfile_upload" + (file_lines.Count + 1) + " = " + "\"" + file_line + "\"";
+                    file_lines.Add(file_line);
                 }
 
             }
 
 
-            if (nene3.Count > 0)
+            if (file_lines.Count > 0)
             {
-                s_to_write = "n_file = \"" + nene3.Count + "\";\r\n";
+                s_to_write = "n_file = \"" + file_lines.Count + "\";\r\n";
 
-                for (int i = 0; i < nene3.Count; i++)
+                for (int i = 0; i < file_lines.Count; i++)
                 {
                     using (File.AppendText(configfile_s.Trim()))
                     {
-                        s_to_write += nene3[i];
+                        s_to_write += file_lines[i];
                     }
                     s_to_write += "\r\n";
                 }
