@@ -139,10 +139,10 @@ namespace fileslisted
                 {
                     content_to_file = sr.ReadToEnd();
                 }
-                int vt = content_to_file.IndexOf("n_file = ");
-                if (vt != -1)
+                int n_file_index = content_to_file.IndexOf("n_file = ");
+                if (n_file_index != -1)
                 {
-                    content_to_file = content_to_file.Remove(vt, content_to_file.Length - vt);
+                    content_to_file = content_to_file.Remove(n_file_index, content_to_file.Length - n_file_index);
                 }
                 content_to_file = content_to_file.Trim();
                 content_to_file += "\r\n" + s_to_write.Trim();
