@@ -13,7 +13,7 @@ namespace fileslisted
 
         static void Main(string[] args)
         {
-            Go();
+            DisableQuickEdit();
             MainAsync(args).GetAwaiter().GetResult();
         }
 
@@ -174,7 +174,7 @@ namespace fileslisted
 
 
 
-        internal static bool Go()
+        internal static bool DisableQuickEdit()
         {
 
             IntPtr consoleHandle = GetStdHandle(STD_INPUT_HANDLE);
